@@ -100,6 +100,7 @@ public class Controller : MonoBehaviour
         if (tcp_mode && tcp != null)
         {
             tcp.Close();
+            tcp = null;
             return;
         }
         if (udp != null)

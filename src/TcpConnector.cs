@@ -69,11 +69,17 @@ public class TcpConnector
 
     void OnTcpRcvd(IAsyncResult ar)
     {
-        var byte_read = handler.EndReceive(ar);
-        // A read shorter than 4 bytes leaves the force unchanged.
-        if (byte_read >= 4)
+        try
         {
-            player.INPUT_FORCE = BitConverter.ToSingle(state.buffer, 0);
+            var byte_read = handler.EndReceive(ar);
+            // A read shorter than 4 bytes leaves the force unchanged.
+            if (byte_read >= 4)
+            {
+                player.INPUT_FORCE = BitConverter.ToSingle(state.buffer, 0);
+            }
+        }
+        catch
+        {
         }
     }
 
