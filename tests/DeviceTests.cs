@@ -16,7 +16,6 @@ public class DeviceTests
         tm.sl_protocol.value = protocol;
         tm.if_port_pend.text = port_pend.ToString();
         tm.if_port_cont.text = port_cont.ToString();
-        tm.btn_connect.onClick();
         Input.mousePosition = new Vector3(2, 0);
         Input.held.Add(KeyCode.W);
         Input.held.Add(KeyCode.Space);
@@ -37,6 +36,7 @@ public class DeviceTests
         using var other = new UdpClient(new IPEndPoint(IPAddress.Loopback, 17102));
         device.Client.ReceiveTimeout = other.Client.ReceiveTimeout = 5000;
         TitleMngr tm = External(0, 17100, 17101);
+        tm.btn_connect.onClick();
         Engine.Run(0);
         var game = new IPEndPoint(IPAddress.Any, 0);
         AssertPacket(device.Receive(ref game), 0, 0, true);
@@ -47,8 +47,10 @@ public class DeviceTests
 
         // A force beyond 100 moves the cart no faster than 100; packets then go to the last replier.
         other.Send(BitConverter.GetBytes(1000f), 4, game);
+        RunUntilCartMoves();
+        float v = Cart().velocity.x;
         Engine.Run(0.5f);
-        Assert.InRange(Cart().velocity.x, 2, 100 * 0.52f);
+        Assert.InRange(Cart().velocity.x - v, 49.9f, 50.1f);
         Assert.Equal(13, other.Receive(ref game).Length);
 
         // Connect again binds the same port anew, with a new preview cart.
@@ -59,6 +61,16 @@ public class DeviceTests
     }
 
     static Rigidbody2D Cart() => TitleTests.Cart();
+
+    // The answer's force arrives on another thread, in its own time.
+    static void RunUntilCartMoves()
+    {
+        for (int i = 0; i < 100 && Cart().velocity.x == 0; i++)
+        {
+            Engine.Run(0.04f);
+        }
+        Assert.True(Cart().velocity.x > 0);
+    }
 
     // Connects, as the device stand-in does, once the game has closed the last connection.
     static Task<TcpClient> Device(int port, TcpClient last = null) => Task.Run(async () =>
@@ -98,23 +110,27 @@ public class DeviceTests
     public void TcpPacketsForceAndReconnect()
     {
         TitleMngr tm = External(1, 17110, 17111);
-        Task<TcpClient> connecting = Device(17110);
-        Engine.Run(0);
-        using TcpClient device = connecting.Result;
-        AssertPacket(Read(device), 0, 0, true);
-        device.GetStream().Write(BitConverter.GetBytes(50f));
-        Engine.Run(0.3f);
-        Assert.True(Cart().velocity.x > 0);
-        Assert.Equal(0b00100001, Read(device)[12]);
-
+        TcpClient device = null;
         // Connect again while a receive is pending: the game waits for and uses a new connection.
-        connecting = Device(17110, device);
+        for (int connects = 0; connects < 2; connects++)
+        {
+            Task<TcpClient> connecting = Device(17110, device);
+            tm.btn_connect.onClick();
+            Engine.Run(0);
+            device = connecting.Result;
+            AssertPacket(Read(device), 0, 0, true);
+            device.GetStream().Write(BitConverter.GetBytes(50f));
+            RunUntilCartMoves();
+            Assert.Equal(0b00100001, Read(device)[12]);
+        }
+        device.Close();
+
+        // The built-in controller then connects again and again.
+        tm.sl_cont.value = 1;
         tm.btn_connect.onClick();
         Engine.Run(0);
-        using TcpClient again = connecting.Result;
-        AssertPacket(Read(again), 0, 0, true);
-        again.GetStream().Write(BitConverter.GetBytes(50f));
-        Engine.Run(0.3f);
+        tm.btn_connect.onClick();
+        Engine.Run(0.1f);
         Assert.True(Cart().velocity.x > 0);
     }
 }

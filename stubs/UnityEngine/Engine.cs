@@ -182,7 +182,7 @@ namespace UnityEngine
         internal static double time;
         internal static readonly List<GameObject> scene = new List<GameObject>();
         internal static readonly List<Object> pending = new List<Object>();
-        static List<(MonoBehaviour owner, IEnumerator routine, double at)> routines = new List<(MonoBehaviour, IEnumerator, double)>();
+        static readonly List<(MonoBehaviour owner, IEnumerator routine, double at)> routines = new List<(MonoBehaviour, IEnumerator, double)>();
 
         /// <summary>Runs the loop for the given seconds of real time, one step at least.</summary>
         public static void Run(float seconds)
@@ -211,7 +211,8 @@ namespace UnityEngine
 
         static void Step()
         {
-            for (var fresh = Behaviours().Where(b => !b.started).ToList(); fresh.Count > 0; fresh = Behaviours().Where(b => !b.started).ToList())
+            List<MonoBehaviour> fresh;
+            while ((fresh = Behaviours().FindAll(b => !b.started)).Count > 0)
             {
                 foreach (MonoBehaviour b in fresh)
                 {
@@ -223,7 +224,7 @@ namespace UnityEngine
             scene.SelectMany(g => g.components.OfType<Rigidbody2D>()).ToList().ForEach(rb => rb.Move());
             time += dt;
             var due = routines.Where(r => r.at <= time + 1e-6).ToList();
-            routines = routines.Except(due).ToList();
+            routines.RemoveAll(due.Contains);
             foreach (var r in due.Where(r => Behaviours().Contains(r.owner)))
             {
                 Advance(r.owner, r.routine);
