@@ -48,28 +48,26 @@ public class DeviceTests
         // A force beyond 100 moves the cart no faster than 100; packets then go to the last replier.
         other.Send(BitConverter.GetBytes(1000f), 4, game);
         RunUntilCartMoves();
-        float v = Cart().velocity.x;
+        float v = TitleTests.Cart().velocity.x;
         Engine.Run(0.5f);
-        Assert.InRange(Cart().velocity.x - v, 49.9f, 50.1f);
+        Assert.InRange(TitleTests.Cart().velocity.x - v, 49.9f, 50.1f);
         Assert.Equal(13, other.Receive(ref game).Length);
 
         // Connect again binds the same port anew, with a new preview cart.
         tm.btn_connect.onClick();
         Engine.Run(0);
         Assert.Single(Object.FindObjectsOfType<PlayerMngr>());
-        Assert.Equal(0, Cart().velocity.x);
+        Assert.Equal(0, TitleTests.Cart().velocity.x);
     }
-
-    static Rigidbody2D Cart() => TitleTests.Cart();
 
     // The answer's force arrives on another thread, in its own time.
     static void RunUntilCartMoves()
     {
-        for (int i = 0; i < 100 && Cart().velocity.x == 0; i++)
+        for (int i = 0; i < 100 && TitleTests.Cart().velocity.x == 0; i++)
         {
             Engine.Run(0.04f);
         }
-        Assert.True(Cart().velocity.x > 0);
+        Assert.True(TitleTests.Cart().velocity.x > 0);
     }
 
     // Connects, as the device stand-in does, once the game has closed the last connection.
@@ -131,6 +129,6 @@ public class DeviceTests
         Engine.Run(0);
         tm.btn_connect.onClick();
         Engine.Run(0.1f);
-        Assert.True(Cart().velocity.x > 0);
+        Assert.True(TitleTests.Cart().velocity.x > 0);
     }
 }

@@ -28,14 +28,18 @@ public class GameTests
         Engine.Run(0);
     }
 
-    void ItemMeets(int id, string tag = "tag_paddle")
+    // Items of the id, one after another, fall onto the object with the tag and are gone.
+    void ItemsMeet(int id, int count, string tag = "tag_paddle")
     {
-        gm.InstItem(new Vector2(0, 0));
-        ItemMngr item = Object.FindObjectsOfType<ItemMngr>()[0];
-        item.ID = id;
-        Engine.Collide(item.gameObject, GameObject.FindWithTag(tag));
-        Engine.Run(0);
-        Assert.Empty(Object.FindObjectsOfType<ItemMngr>());
+        for (int i = 0; i < count; i++)
+        {
+            gm.InstItem(new Vector2(0, 0));
+            ItemMngr item = Object.FindObjectsOfType<ItemMngr>()[0];
+            item.ID = id;
+            Engine.Collide(item.gameObject, GameObject.FindWithTag(tag));
+            Engine.Run(0);
+            Assert.Empty(Object.FindObjectsOfType<ItemMngr>());
+        }
     }
 
     [Fact]
@@ -75,26 +79,17 @@ public class GameTests
     public void CaughtItemsTakeEffectClampedAndMissedOnesNone()
     {
         Rigidbody2D paddle = GameObject.Find("Paddle").GetComponent<Rigidbody2D>();
-        ItemMeets(1, "tag_floor");
+        ItemsMeet(1, 1, "tag_floor");
         Assert.Equal(10, paddle.transform.localScale.x);
-        ItemMeets(1);
+        ItemsMeet(1, 1);
         Assert.Equal((20, 0.2f), (paddle.transform.localScale.x, paddle.mass));
-        ItemMeets(1);
-        ItemMeets(1);
+        ItemsMeet(1, 2);
         Assert.Equal((40, 0.4f), (paddle.transform.localScale.x, paddle.mass));
-        for (int i = 0; i < 5; i++)
-        {
-            ItemMeets(2);
-        }
+        ItemsMeet(2, 5);
         Assert.Equal((2.5f, 0.025f), (paddle.transform.localScale.x, paddle.mass));
-        ItemMeets(3);
-        ItemMeets(3);
-        ItemMeets(3);
+        ItemsMeet(3, 3);
         Assert.Equal((0.8f, 0.16f), (ball.transform.localScale.x, ball.mass));
-        for (int i = 0; i < 5; i++)
-        {
-            ItemMeets(4);
-        }
+        ItemsMeet(4, 5);
         Assert.Equal((0.05f, 0.000625f), (ball.transform.localScale.x, ball.mass));
     }
 
