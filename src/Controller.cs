@@ -96,8 +96,8 @@ public class Controller : MonoBehaviour
 
     public void CloseSocket()
     {
-        // In TCP mode the UDP client is never closed here.
-        if (tcp_mode && tcp != null)
+        // While a TCP connection is open the UDP client is not closed here.
+        if (tcp != null)
         {
             tcp.Close();
             tcp = null;

@@ -41,7 +41,8 @@ public class TcpConnector
             Thread.Sleep(500);
         }
 
-        //Throw exception if the connection was not established in time
+        //Close the listener, freeing the port, and throw exception if the connection was not established in time
+        listener.Close();
         throw new Exception();
     }
 
@@ -55,7 +56,15 @@ public class TcpConnector
     public static void OnAcceptTcp(IAsyncResult ar)
     {
         Socket listener = (Socket)ar.AsyncState;
-        handler = listener.EndAccept(ar);
+        try
+        {
+            handler = listener.EndAccept(ar);
+        }
+        catch
+        {
+            // The listener was closed when the wait timed out.
+            return;
+        }
         state = new StateObject();
         state.workSocket = handler;
         is_connected = true;
@@ -95,6 +104,13 @@ public class TcpConnector
     }
     void OnTcpSent(IAsyncResult ar)
     {
+        try
+        {
+            ((Socket)ar.AsyncState).EndSend(ar);
+        }
+        catch
+        {
+        }
     }
 }
 public class StateObject

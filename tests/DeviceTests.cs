@@ -109,6 +109,9 @@ public class DeviceTests
     {
         TitleMngr tm = External(1, 17110, 17111);
         TcpClient device = null;
+        // No device within the 15 s wait: the port is freed for the next connect.
+        tm.btn_connect.onClick();
+        Engine.Run(0);
         // Connect again while a receive is pending: the game waits for and uses a new connection.
         for (int connects = 0; connects < 2; connects++)
         {
