@@ -22,10 +22,10 @@ public class Controller : MonoBehaviour
     TcpConnector tcp;
 
     /// <summary>
-    /// Sample period for the built-in controller's derivatives and integral; must match the 0.05 s
-    /// wait in PlayerMngr.Comm.
+    /// Sample period for the built-in controller's derivatives and integral, and the wait between
+    /// ticks in PlayerMngr.Comm.
     /// </summary>
-    const float dt = 0.05f;
+    public const float dt = 0.05f;
     bool is_initial_comm;
 
     //Controller parameters

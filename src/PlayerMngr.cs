@@ -79,8 +79,7 @@ public class PlayerMngr : MonoBehaviour
         while(true)
         {
             controller.SendData(rb_base.position.x, Angle180(rb_pole.transform.localEulerAngles.z));
-            // Period must match Controller.dt.
-            yield return new WaitForSeconds(0.05f);
+            yield return new WaitForSeconds(Controller.dt);
         }
     }
 
