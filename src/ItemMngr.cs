@@ -23,11 +23,11 @@ public class ItemMngr : MonoBehaviour
         string tag = collision.gameObject.tag;
         if (tag == "tag_paddle")
         {
+            // Ids 1 and 2 widen or shrink the paddle, 3 and 4 grow or shrink the ball, one step
+            // each.
             switch (id)
             {
                 case 1:
-                    // Ids 1 and 2 widen or shrink the paddle, 3 and 4 grow or shrink the ball, one
-                    // step each.
                     GameObject.FindWithTag("Player").GetComponent<PlayerMngr>().SetPaddleScale(1);
                     break;
                 case 2:

@@ -26,12 +26,11 @@ public class TcpConnector
         is_connected = false;
         listener = new Socket(ipe.Address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
         listener.Bind(ipe);
-        // Blocks the caller up to 15 s (30 × 500 ms) waiting for a client; the thrown exception
-        // makes TryConnect return false.
         listener.Listen(1);
         listener.BeginAccept(OnAcceptTcp, listener);
 
-        //Start waiting connection from another device for tries for 15 seconds
+        // Blocks the caller up to 15 s (30 × 500 ms) waiting for a client; the thrown exception
+        // makes TryConnect return false.
         for (int i = 0; i < 30; i++)
         {
             if (is_connected)
